@@ -107,6 +107,8 @@ namespace AppServer
             finally
             {
                 cliente.Close();
+                lock (sesiones)
+                    sesiones.Remove(cliente);
             }
         }
 
