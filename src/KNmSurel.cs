@@ -433,12 +433,14 @@ namespace KNmSurelBD
 
         /// <summary>
         /// Must be called before any other member, since every call goes through com. Each call
-        /// replaces the channel without closing the previous one.
+        /// aborts the previous channel, which may be faulted, and replaces it.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 

@@ -14,6 +14,8 @@ namespace KactusDiscovery
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
             Channel = factory.CreateChannel();
+            // The factory serves this channel alone, so it is released when the channel is.
+            ((ICommunicationObject)Channel).Closed += (sender, e) => factory.Abort();
         }
 
         /// <summary>
