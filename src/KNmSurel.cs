@@ -38,10 +38,10 @@ namespace KNmSurelBD
         {
             try
             {
-                object obj2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM cannot take a null return here, so null becomes DBNull and reaches the
                 // caller as a null variant.
-                return (obj2 == null) ? ((object)DBNull.Value) : obj2;
+                return (resultado == null) ? ((object)DBNull.Value) : resultado;
             }
             catch (FaultException ex)
             {
@@ -53,14 +53,14 @@ namespace KNmSurelBD
                 // call fails, its exception leaves this handler as the raw WCF type, not as a
                 // COMException.
                 InicializaServer();
-                object obj3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj3 == null) ? ((object)DBNull.Value) : obj3;
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (resultado == null) ? ((object)DBNull.Value) : resultado;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object obj4 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (obj4 == null) ? ((object)DBNull.Value) : obj4;
+                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (resultado == null) ? ((object)DBNull.Value) : resultado;
             }
             catch (Exception ex)
             {
@@ -83,11 +83,11 @@ namespace KNmSurelBD
             object[] parametros = (Params is object[] && !(Params is System.DBNull)) ? (object[])Params : new object[] { Params };
             try
             {
-                object obj2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // Params is always returned to the caller as "", never as the parametros values
                 // from the server.
                 Params = "";
-                return obj2;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -96,16 +96,16 @@ namespace KNmSurelBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                object obj2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return obj2;
+                return resultado;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object obj2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return obj2;
+                return resultado;
             }
             catch (Exception ex)
             {
@@ -134,15 +134,15 @@ namespace KNmSurelBD
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, parametros);
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
                 // Timeouts are not retried here. The caller gets the exception type name followed
                 // by the inactivity message.
-                throw new COMException(ex2.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                throw new COMException(ex3.GetType().FullName + ex3.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
@@ -161,13 +161,13 @@ namespace KNmSurelBD
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
-                throw new COMException(ex2.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                throw new COMException(ex3.GetType().FullName + ex3.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
@@ -186,13 +186,13 @@ namespace KNmSurelBD
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
-                throw new COMException(ex2.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                throw new COMException(ex3.GetType().FullName + ex3.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
@@ -211,13 +211,13 @@ namespace KNmSurelBD
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
-                throw new COMException(ex2.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                throw new COMException(ex3.GetType().FullName + ex3.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
@@ -236,17 +236,17 @@ namespace KNmSurelBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex2)
+            catch (CommunicationException ex)
             {
-                throw new COMException(ex2.Message);
+                throw new COMException(ex.Message);
             }
-            catch (TimeoutException ex2)
+            catch (TimeoutException ex)
             {
-                throw new COMException(ex2.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                throw new COMException(ex3.GetType().FullName + ex3.Message);
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
         }
 
