@@ -32,7 +32,7 @@ namespace KNmSurelBD
         /// with the same values.
         /// </summary>
         string g_valueA, g_valueB;
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -138,7 +138,7 @@ namespace KNmSurelBD
             {
                 // Timeouts are not retried here. The caller gets the exception type name followed
                 // by the inactivity message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -163,7 +163,7 @@ namespace KNmSurelBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -188,7 +188,7 @@ namespace KNmSurelBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ namespace KNmSurelBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -242,7 +242,7 @@ namespace KNmSurelBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -301,10 +301,10 @@ namespace KNmSurelBD
             catch (CommunicationException ex) {
                 // Generic never reconnects. Both connection loss and timeout produce the
                 // inactivity message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException ex) {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
@@ -317,9 +317,9 @@ namespace KNmSurelBD
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public void ActualizarSalidas(string pStCodProg)
@@ -331,11 +331,11 @@ namespace KNmSurelBD
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
@@ -351,9 +351,9 @@ namespace KNmSurelBD
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public int GenerarRMT(object pDataIN)
@@ -367,9 +367,9 @@ namespace KNmSurelBD
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public void AsignaEmpresa(object pDataIN)
@@ -380,8 +380,8 @@ namespace KNmSurelBD
                 com.AsignaEmpresa(parametros);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
