@@ -41,7 +41,7 @@ namespace KNmSurelBD
                 object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM cannot take a null return here, so null becomes DBNull and reaches the
                 // caller as a null variant.
-                return (resultado == null) ? ((object)DBNull.Value) : resultado;
+                return (resultado == null) ? DBNull.Value : resultado;
             }
             catch (FaultException ex)
             {
@@ -54,13 +54,13 @@ namespace KNmSurelBD
                 // COMException.
                 InicializaServer();
                 object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (resultado == null) ? ((object)DBNull.Value) : resultado;
+                return (resultado == null) ? DBNull.Value : resultado;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
                 object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (resultado == null) ? ((object)DBNull.Value) : resultado;
+                return (resultado == null) ? DBNull.Value : resultado;
             }
             catch (Exception ex)
             {
@@ -80,7 +80,7 @@ namespace KNmSurelBD
 
             // The contract takes object[], so a scalar is wrapped in a one-element array. For
             // example, 5 becomes {5}, and DBNull, already turned into "", becomes {""}.
-            object[] parametros = (Params is object[] && !(Params is System.DBNull)) ? (object[])Params : new object[] { Params };
+            object[] parametros = (Params is object[]) ? (object[])Params : new object[] { Params };
             try
             {
                 object resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
@@ -463,7 +463,7 @@ namespace KNmSurelBD
                 }
                 else
                 {
-                    ((ICommunicationObject)(IClientChannel)com).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
         }
