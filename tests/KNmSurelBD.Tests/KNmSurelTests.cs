@@ -7,7 +7,7 @@ namespace KNmSurelBD.Tests
     using Xunit;
 
     /// <summary>
-    /// One test a job, through KNmSurel against the stand-in application server.
+    /// One test per call of KNmSurel, against the stand-in application server.
     /// </summary>
     public class KNmSurelTests : ConServidor
     {

@@ -6,7 +6,7 @@ namespace KNmSurelBD.Tests
     using Xunit;
 
     /// <summary>
-    /// The rules the jobs rest on: faults, lost session and reconnect, DBNull and null inputs.
+    /// The rules the calls rest on: faults, lost session and reconnect, DBNull and null inputs.
     /// </summary>
     public class ReglasTests : ConServidor
     {
